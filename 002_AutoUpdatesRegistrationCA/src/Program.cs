@@ -23,7 +23,8 @@ namespace AutoUpdatesRegistrationCA
             WindowsIdentity id = WindowsIdentity.GetCurrent();
             WindowsPrincipal p = new WindowsPrincipal(id);
             // Without administrator rights, relaunches itself elevated with the same switch and
-            // passes the child's exit code back as its own.
+            // passes the child's exit code back as its own; a relaunch that can't start, as when
+            // the elevation prompt is declined, returns 1.
             if (!p.IsInRole(WindowsBuiltInRole.Administrator))
             {
                 System.Diagnostics.Trace.Write("Run as administrator");
@@ -35,9 +36,16 @@ namespace AutoUpdatesRegistrationCA
                 proc.StartInfo.FileName = System.Windows.Forms.Application.ExecutablePath; 
                 proc.StartInfo.Arguments = args[0];
                 proc.EnableRaisingEvents = true;
-                proc.Start();
-                proc.WaitForExit();
-                return proc.ExitCode;            
+                try
+                {
+                    proc.Start();
+                    proc.WaitForExit();
+                    return proc.ExitCode;
+                }
+                catch
+                {
+                    return 1;
+                }
             }
 
             try
