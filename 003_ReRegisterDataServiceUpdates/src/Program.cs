@@ -15,30 +15,30 @@ namespace ReRegisterDataServiceUpdates {
                 string legacyDataservice = Path.Combine(legacyDataServiceLocation, "sg50svc.exe");
                 string version = "21.0.3.296";
                 
-                IEntity e2 = new Entity();
-                e2.Command = Command.KeyAddUpdate;
-                e2.ProductId = "Sage.UK.SBD.Accounts.DataService";
-                e2.Version = version;
-                e2.KeyFile = legacyDataservice;
-                e2.Culture = CultureInfo.CurrentCulture.ToString();
-                e2.SerialNumber = "";
+                IEntity entity = new Entity();
+                entity.Command = Command.KeyAddUpdate;
+                entity.ProductId = "Sage.UK.SBD.Accounts.DataService";
+                entity.Version = version;
+                entity.KeyFile = legacyDataservice;
+                entity.Culture = CultureInfo.CurrentCulture.ToString();
+                entity.SerialNumber = "";
                 // Two days plus twelve hours, so the update check runs every 60 hours.
-                e2.AutoUpdatePeriod = new TimeSpan(2, 12, 0, 0);
+                entity.AutoUpdatePeriod = new TimeSpan(2, 12, 0, 0);
 
                 // Any existing registration is removed first so the one below is made afresh with
                 // these settings.
-                if (AutoUpdateManager.Instance.IsRegisteredForAutoUpdates(e2))
+                if (AutoUpdateManager.Instance.IsRegisteredForAutoUpdates(entity))
                 {
-                    AutoUpdateManager.Instance.UnregisterForAutoUpdates(e2);
+                    AutoUpdateManager.Instance.UnregisterForAutoUpdates(entity);
                 }
 
                 System.Threading.Thread.Sleep(5000);
 
                 // Registration happens only if the removal took effect, so a registration is never
                 // added twice.
-                if (!AutoUpdateManager.Instance.IsRegisteredForAutoUpdates(e2))
+                if (!AutoUpdateManager.Instance.IsRegisteredForAutoUpdates(entity))
                 {
-                    AutoUpdateManager.Instance.RegisterForAutoUpdates(e2);
+                    AutoUpdateManager.Instance.RegisterForAutoUpdates(entity);
                 }
             }
         }
